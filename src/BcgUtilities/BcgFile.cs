@@ -258,7 +258,7 @@ namespace torneTec.RealTimeTesting.Utilities.BcgUtilities
         {
           //We have the data in the buffer, so let's get a good hash from it
           MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider( );
-          sig = md5.ComputeHash( buffer.GetBuffer( ) );
+          sig = md5.ComputeHash( buffer.ToArray( ) );
 
         }
         finally
