@@ -37,9 +37,9 @@ namespace torneTec.RealTimeTesting.Utilities.BcgUtilities
         throw ( new ArgumentNullException( filename ) );
       }
 
-      Assembly f = Assembly.GetCallingAssembly( );
-      this.caller = f.GetName( ).Name;
-      this.callerToken = f.GetName( ).GetPublicKeyToken( );
+      Assembly callingAssembly = Assembly.GetCallingAssembly( );
+      this.caller = callingAssembly.GetName( ).Name;
+      this.callerToken = callingAssembly.GetName( ).GetPublicKeyToken( );
 
       resourceManager = new ResourceManager( "BcgUtilities.Strings", this.GetType().Assembly );
 
