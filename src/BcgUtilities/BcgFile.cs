@@ -62,18 +62,18 @@ namespace torneTec.RealTimeTesting.Utilities.BcgUtilities
     /// <returns>The signing technique the signature was checked with</returns>
     public int CheckSignature( )
     {
-      int signed = 0;
+      int technique = 0;
       try
       {
-        signed = 1;
-        CheckSignature( signed );
+        technique = 1;
+        CheckSignature( technique );
       }
       catch(Exception)
       {
-        signed = 2;
-        CheckSignature( signed );
+        technique = 2;
+        CheckSignature( technique );
       }
-      return signed;
+      return technique;
     }
 
     /// <summary>
