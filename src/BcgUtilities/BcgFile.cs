@@ -119,23 +119,23 @@ namespace torneTec.RealTimeTesting.Utilities.BcgUtilities
     }
     private void GetFileInformation( )
     {
-      ZipFile filestream = new ZipFile( new FileStream( filename, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read ) );
+      ZipFile bcgfile = new ZipFile( new FileStream( filename, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read ) );
 
       try
       {
-        ZipEntry zipEntry = filestream.GetEntry( resourceManager.GetString( "VersionFileName" ) );
+        ZipEntry zipEntry = bcgfile.GetEntry( resourceManager.GetString( "VersionFileName" ) );
         if ( null == zipEntry )
         {
           //Let's try default validation
-          zipEntry = filestream.GetEntry( resourceManager.GetString( "OldVersionFileName" ) );
+          zipEntry = bcgfile.GetEntry( resourceManager.GetString( "OldVersionFileName" ) );
           if ( null == zipEntry )
           {
             //Filename loaded is not actually a BCG file.
-            throw new BcgInvalidFileException( String.Format( resourceManager.GetString( "InvalidFile" ), filestream.Name ) );
+            throw new BcgInvalidFileException( String.Format( resourceManager.GetString( "InvalidFile" ), bcgfile.Name ) );
           }
         }
 
-        StringReader instream = new StringReader( new StreamReader( filestream.GetInputStream( zipEntry ) ).ReadToEnd( ) );
+        StringReader instream = new StringReader( new StreamReader( bcgfile.GetInputStream( zipEntry ) ).ReadToEnd( ) );
 
         string[] separators = new string[] { resourceManager.GetString( "DataSeparator" ) };
 
@@ -181,7 +181,7 @@ namespace torneTec.RealTimeTesting.Utilities.BcgUtilities
       }
       finally
       {
-        filestream.Close( );
+        bcgfile.Close( );
       }
 
     }
