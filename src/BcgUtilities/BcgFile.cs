@@ -153,24 +153,24 @@ namespace torneTec.RealTimeTesting.Utilities.BcgUtilities
         inline = instream.ReadLine( ); //Read first line
         while ( null != inline )
         {
-          String[] classline = inline.Split( separators, StringSplitOptions.RemoveEmptyEntries );
-          if ( 2 == classline.Length )
+          String[] parts = inline.Split( separators, StringSplitOptions.RemoveEmptyEntries );
+          if ( 2 == parts.Length )
           {
-            if ( strPythonVersion == classline[0] )
+            if ( strPythonVersion == parts[0] )
             {
-              this.cachedPythonVersion = classline[1];
+              this.cachedPythonVersion = parts[1];
             }
-            else if ( strRttVersion == classline[0] )
+            else if ( strRttVersion == parts[0] )
             {
-              this.cachedRttVersion = classline[1];
+              this.cachedRttVersion = parts[1];
             }
-            else if ( strSequenceName == classline[0] )
+            else if ( strSequenceName == parts[0] )
             {
-              if ( classline[1].Length > 2 &&
-                   classline[1].StartsWith( "\"" ) &&
-                   classline[1].EndsWith( "\"" ) )
+              if ( parts[1].Length > 2 &&
+                   parts[1].StartsWith( "\"" ) &&
+                   parts[1].EndsWith( "\"" ) )
               {
-                this.cachedSequenceName = classline[1].Substring( 1, classline[1].Length - 2 );
+                this.cachedSequenceName = parts[1].Substring( 1, parts[1].Length - 2 );
               }
             }
           }
