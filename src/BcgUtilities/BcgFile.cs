@@ -233,25 +233,25 @@ namespace torneTec.RealTimeTesting.Utilities.BcgUtilities
       return sig;
     }
 
-    private Dictionary<string, string> CreateHashDictionary( ZipFile signature )
+    private Dictionary<string, string> CreateHashDictionary( ZipFile bcgfile )
     {
-      if ( null == signature )
+      if ( null == bcgfile )
       {
         throw ( new System.ArgumentNullException( "bcgfile" ) );
       }
 
       Dictionary<string, string> output = new Dictionary<string, string>( );  //Where to put things back into
 
-      //Load the contents of the zip file signature, calculate the md5 hash for each one and then
+      //Load the contents of the zip file, calculate the md5 hash for each one and then
       //add the name and hash to this dictionary to build the compare list
-      foreach ( ZipEntry entry in signature )
+      foreach ( ZipEntry entry in bcgfile )
       {
         string name = entry.Name;
         if ( string.IsNullOrEmpty( name ) || resourceManager.GetString( "SignatureFileName" ) == name )
           continue;
 
         MemoryStream buffer = new MemoryStream( );
-        StreamUtils.Copy( signature.GetInputStream( entry ), buffer, new byte[1024] );
+        StreamUtils.Copy( bcgfile.GetInputStream( entry ), buffer, new byte[1024] );
 
         byte[] sig = null;
         try
